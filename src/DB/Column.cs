@@ -114,6 +114,23 @@ namespace GALMEZA.TestExecutive.DB
             Position = position;
         }
 
+        /// <summary>
+        /// Duplicates an existing Column
+        /// </summary>
+        /// <param name="basedOn">The Column being duplicated</param>
+        public Column(Column basedOn)
+        {
+            // Shallow copy sharing the DataTable and Data instances with the source; Id is left
+            // at 0.
+            Name = basedOn.Name;
+            DataType = basedOn.DataType;
+            DataTableId = basedOn.DataTableId;
+            IsKey = basedOn.IsKey;
+            Position = basedOn.Position;
+            DataTable = basedOn.DataTable;
+            DataValues = new System.Collections.ObjectModel.ObservableCollection<Data>(basedOn.DataValues);
+        }
+
         public object Clone()
         {
             return new Column(this);

@@ -152,6 +152,26 @@ namespace GALMEZA.TestExecutive.DB
                 throw new ArgumentNullException(nameof(parameter));
             Initialize(parameter, methodId, position, newMethodParameterIdx);
         }
+        /// <summary>
+        /// Duplicates an existing MethodParameter: a shallow copy sharing the Method and
+        /// ParameterValue instances with the source; Id is left at 0.
+        /// </summary>
+        public MethodParameter(MethodParameter basedOn)
+        {
+            MethodId = basedOn.MethodId;
+            Name = basedOn.Name;
+            Position = basedOn.Position;
+            MinValue = basedOn.MinValue;
+            MaxValue = basedOn.MaxValue;
+            DefaultValue = basedOn.DefaultValue;
+            IsOptional = basedOn.IsOptional;
+            IsUserChangeable = basedOn.IsUserChangeable;
+            EnumSource = basedOn.EnumSource;
+            SetParity(basedOn.Parity);
+            SetDataType(basedOn.DataType);
+            Method = basedOn.Method;
+            ParameterValues = new HashSet<ParameterValue>(basedOn.ParameterValues);
+        }
         private void Initialize(ParameterBase parameter, int methodId, int position, int newParameterIdx)
         {
             MethodId = methodId;

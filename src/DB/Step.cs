@@ -8,6 +8,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Diagnostics;
 using GALMEZA.TestExecutive.DB.Models;
 using Serilog;
+using DataType = GALMEZA.CommonModels.DataType;
 
 #pragma warning disable CS8618 // Non-nullable field must contain a non-null value when exiting constructor. Consider declaring as nullable.
 
@@ -496,6 +497,34 @@ namespace GALMEZA.TestExecutive.DB
             Position = position;
 
             MethodId = methodId;
+        }
+
+        /// <summary>
+        /// Duplicates an existing Step: a shallow copy sharing the Method, State, Script, Parent,
+        /// children and parameter values with the source; Id is left at 0.
+        /// </summary>
+        public Step(Step basedOn)
+        {
+            Name = basedOn.Name;
+            ScriptId = basedOn.ScriptId;
+            MethodId = basedOn.MethodId;
+            StateId = basedOn.StateId;
+            StepIdParent = basedOn.StepIdParent;
+            Position = basedOn.Position;
+            IsEnabled = basedOn.IsEnabled;
+            Timeout = basedOn.Timeout;
+            MaxAttempts = basedOn.MaxAttempts;
+            ReportResults = basedOn.ReportResults;
+            DiscardGroupOnFail = basedOn.DiscardGroupOnFail;
+            RunUntilPassed = basedOn.RunUntilPassed;
+            ExecChildrenCond = basedOn.ExecChildrenCond;
+            UseChildrenResult = basedOn.UseChildrenResult;
+            Method = basedOn.Method;
+            State = basedOn.State;
+            Script = basedOn.Script;
+            Parent = basedOn.Parent;
+            Children = new ObservableCollection<Step>(basedOn.Children);
+            ParameterValues = new ObservableCollection<ParameterValue>(basedOn.ParameterValues);
         }
 
         public object Clone() => new Step(this);

@@ -91,7 +91,7 @@ namespace GALMEZA.TestExecutive.Models
         {
             // An omitted start time becomes local DateTime.Now at the moment the result is built,
             // not when the step began running.
-            return CreateStepResultExecution(new UnorderedStepResult(step: step,
+            return CreateStepResultExecution(UnorderedStepResult.CreateAttempt(step: step,
                                                                      parameters: parameters,
                                                                      startTime: startTime ?? DateTime.Now,
                                                                      result: result,

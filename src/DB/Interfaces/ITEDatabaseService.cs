@@ -70,10 +70,10 @@ public interface ITEDatabaseService : ITEDbContext, IDbContextBase
 
     Method CreateMethod(string name, DbNameAddConditions? conditions = null);
 
-    MethodParameter CreateMethodParameter(Parameter.ParameterBase parameter, int methodId,
+    MethodParameter CreateMethodParameter(CommonModels.Parameter.ParameterBase parameter, int methodId,
         DbNameAddConditions? conditions = null);
 
-    MethodParameter CreateMethodParameter(Parameter.ParameterBase parameter, Method method,
+    MethodParameter CreateMethodParameter(CommonModels.Parameter.ParameterBase parameter, Method method,
         DbNameAddConditions? conditions = null);
 
     DtRowData CreateNewRowData(DataTable table, string? keyValue = null, IEnumerable<IDataTableCell>? explicitRowValues = null,

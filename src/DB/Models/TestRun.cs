@@ -3,6 +3,7 @@ using GALMEZA.CommonModels.Interfaces;
 using GALMEZA.CommonModels.Reporting;
 using GALMEZA.CommonModels.Tests;
 using GALMEZA.Extensions;
+using StepFailType = GALMEZA.TestExecutive.Models.StepFailType;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -627,7 +628,7 @@ namespace GALMEZA.TestExecutive.DB.Models
 
       // Steps that failed only because of their children are skipped, so the first failure
       // reported is a step's own failure; a failed run with no such step returns null.
-      return StepResults.FirstOrDefault(sr => sr.Passed == false && sr.FailType.HasValue && sr.FailType != StepFailType.Children);
+      return StepResults.FirstOrDefault(sr => sr.Passed == false && sr.FailType.HasValue && sr.FailType != StepFailType.ChildrenInherited);
     }
     public StepResult GetLastFailedStepResult()
     {
@@ -641,7 +642,7 @@ namespace GALMEZA.TestExecutive.DB.Models
       }
 
       // Uses the same filter as the first failure, so both methods name genuine failures only.
-      return StepResults.LastOrDefault(sr => sr.Passed == false && sr.FailType.HasValue && sr.FailType != StepFailType.Children);
+      return StepResults.LastOrDefault(sr => sr.Passed == false && sr.FailType.HasValue && sr.FailType != StepFailType.ChildrenInherited);
     }
   }
 }

@@ -1,6 +1,3 @@
-using GALMEZA.Databases.MSSQL.EF.Bases;
-using GALMEZA.Databases.MSSQL.EF.Models;
-using GALMEZA.DesktopDatabases;
 using GALMEZA.TestExecutive.DB.Models;
 using GALMEZA.Extensions;
 using GALMEZA.Utilities;
@@ -69,7 +66,7 @@ namespace GALMEZA.TestExecutive.DB.Services
                 // Handlers are awaited one at a time, in the order they were added.
                 foreach (var handler in ModelParameterManagers)
                 {
-                    await handler.AddScript(script);
+                    handler.OnScriptAdded(script);
                 }
             }
             catch (Exception)
@@ -88,7 +85,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             {
                 foreach (var handler in ModelParameterManagers)
                 {
-                    await handler.RenameScript(script, oldName);
+                    handler.OnScriptRenamed(script, oldName);
                 }
             }
             catch (Exception)
@@ -107,7 +104,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             {
                 foreach (var handler in ModelParameterManagers)
                 {
-                    await handler.DeleteScripts(scripts);
+                    handler.OnScriptsDeleted(scripts);
                 }
             }
             catch (Exception)

@@ -1166,7 +1166,7 @@ namespace GALMEZA.TestExecutive.DB.Services
 
             // Only the root step is passed in, and the recursion copies every descendant beneath
             // it, so the new script gets the whole step tree.
-            RecursiveStepCopy(duplicateScript, null, new() { toCopyLoaded.GetRootStep() }, betweenContexts: false, loadPVentities: loadPVentities);
+            RecursiveStepCopy(duplicateScript, null, [toCopyLoaded.GetRootStep()], betweenContexts: false, loadPVentities: loadPVentities);
             // The non-short-circuit & evaluates both flags; the result is the same as && because
             // both operands are plain bools.
             if(addToModelParameters & copyModelParametersContent)
@@ -1469,6 +1469,26 @@ namespace GALMEZA.TestExecutive.DB.Services
         private Script? LoadRunnableScriptBase(int id)
         {
             return LoadRunnableScriptsBase(id).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Loads the scripts with the given ids for running: their steps in position order, linked
+        /// as trees, with the parameter values and, for a value tied to a table row, the row's key
+        /// cell and its other cells. The methods with their parameters and the tables with their
+        /// columns are loaded up front by <see cref="LoadRunnableScript"/>.
+        /// </summary>
+        private List<Script> LoadRunnableScriptsBase(params int[] ids)
+        {
+            List<Script> scripts = Scripts.Where(s => ids.Contains(s.Id)).ToList();
+
+            Steps.Where(s => ids.Contains(s.ScriptId))
+                .OrderBy(s => s.Position)
+                .Include(s => s.ParameterValues)
+                .ThenInclude(pv => pv.Data!)
+                .ThenInclude(d => d.RowValues)
+                .Load();
+
+            return scripts;
         }
         #endregion LoadScripts
 
