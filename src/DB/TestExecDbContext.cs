@@ -66,6 +66,7 @@ namespace GALMEZA.TestExecutive.DB
             ];
 
             RegisterIndexTypes(indexedTypesList);
+            Configuration = new DbConfigurationManager(this);
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.Extensions.Configuration;
 using MySql.EntityFrameworkCore.Extensions;
@@ -65,8 +66,10 @@ public abstract class CustomDbContextBase : DbContext
                 throw new InvalidOperationException("The context has neither options nor a database server type.");
         }
 
-        // Navigations load on first access only where the context's configuration enables it.
-        optionsBuilder.UseLazyLoadingProxies();
+        // Navigations load on first access only where the context's configuration enables it;
+        // once the context is disposed, its entities keep what was loaded.
+        optionsBuilder.UseLazyLoadingProxies()
+            .ConfigureWarnings(w => w.Ignore(CoreEventId.LazyLoadOnDisposedContextWarning));
     }
 
     /// <summary>
