@@ -372,9 +372,8 @@ namespace GALMEZA.TestExecutive.Models
         /// <param name="deletedChildrenTimeInMillis">Amount of time in milliseconds passed to the total time run compensation.</param>
         public void UndoDeletedChildrenTimeInTotalTimeRun(double deletedChildrenTimeInMillis)
         {
-            // This subtracts again rather than adding back, so the total run time drops by the
-            // given amount.
-            DecreaseTotalTimeRunInMillis(deletedChildrenTimeInMillis);
+            // Gives the removed time back to the total run time.
+            DecreaseTotalTimeRunInMillis(-deletedChildrenTimeInMillis);
             EnableTimer();
         }
 

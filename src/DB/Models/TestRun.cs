@@ -424,9 +424,9 @@ namespace GALMEZA.TestExecutive.DB.Models
     }
     public void UndoDeletedChildrenTimeInTotalTimeRun(double deletedChildrenTimeInMillis)
     {
-      // Adding the time again to the compensation removes it from TotalTimeRunInMillis once more,
-      // then lets Continue restart the stopwatch that Disable blocked.
-      DecreaseTotalTimeRunInMillis(deletedChildrenTimeInMillis);
+      // Gives the removed time back to TotalTimeRunInMillis, then lets Continue restart the
+      // stopwatch that Disable blocked.
+      DecreaseTotalTimeRunInMillis(-deletedChildrenTimeInMillis);
       EnableTimer();
     }
 
