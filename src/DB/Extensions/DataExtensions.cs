@@ -28,7 +28,7 @@ public static class DataExtensions
         return data.Column.DataType switch
         {
             DataType.Signed => data.Value.Parse<int>(),
-            DataType.Unsigned => data.Value.Parse<uint>(),
+            DataType.Unsigned => data.Value.Parse<ulong>(),
             DataType.Double => data.Value.Parse<double>(),
             DataType.Unsigned8 => data.Value.Parse<byte>(),
             DataType.Bool => data.Value.Parse<bool>(),
@@ -46,8 +46,7 @@ public static class DataExtensions
     public static object ToSystemDataTableObject(this Data data)
     {
         // Signed and Unsigned8 items get the full range of their CLR type as bounds, for example 0
-        // to 255 for Unsigned8; Unsigned uses the ulong range here while ToObject parses Unsigned
-        // as uint.
+        // to 255 for Unsigned8; Unsigned uses the ulong range, as ToObject and ConvertTo do.
         return data.Column.DataType switch
         {
             DataType.Key => new EditorKeyItem(data),

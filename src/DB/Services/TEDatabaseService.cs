@@ -24,7 +24,7 @@ namespace GALMEZA.TestExecutive.DB.Services
     public partial class TEDatabaseService : TestExecDbContext, ITEUserManager, ITEDatabaseService
     {
         private const string _keyColumnName = "Key";
-        private const DataType _keyColumnDataType = DataType.String;
+        private const DataType _keyColumnDataType = DataType.Key;
         public const string ModelParamTableName = "Model Parameters";
 
         public Guid InstanceId { get; private set; } = Guid.NewGuid();
@@ -558,7 +558,7 @@ namespace GALMEZA.TestExecutive.DB.Services
         }
 
         /// <summary>
-        /// Creates a new <see cref="Column"/> instance for key columns. This column's <see cref="Column.Name"/> is always "Key" and its <see cref="Column.DataType"/> is always <see cref="DataType.String"/>
+        /// Creates a new <see cref="Column"/> instance for key columns. This column's <see cref="Column.Name"/> is always "Key" and its <see cref="Column.DataType"/> is always <see cref="DataType.Key"/>
         /// Then it adds it to the database, and to an instance of <see cref="DataTable"/>
         /// and, if <paramref name="dataTable"/> has at least one key column, also adds as many <see cref="Data"/> instances as the key columns have.
         /// </summary>
@@ -709,9 +709,8 @@ namespace GALMEZA.TestExecutive.DB.Services
             Dictionary<string, string> explicitValueDic = new();
             foreach (var cell in explicitRowValues)
             {
-                // Add throws on a repeated column name, so explicit cell values must use distinct
-                // column names.
-                explicitValueDic.Add(cell.ColumnName, cell.Value);
+                // A repeated column name keeps the last value in the list.
+                explicitValueDic[cell.ColumnName] = cell.Value;
             }
 
             return explicitValueDic;
@@ -1171,7 +1170,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             // both operands are plain bools.
             if(addToModelParameters & copyModelParametersContent)
             {
-                CopyModelParametersRow(name, toCopy);
+                CopyModelParametersRow(duplicateScript.Name, toCopy);
             }
 
             return duplicateScript;
@@ -1483,7 +1482,7 @@ namespace GALMEZA.TestExecutive.DB.Services
 
             Steps.Where(s => ids.Contains(s.ScriptId))
                 .OrderBy(s => s.Position)
-                .Include(s => s.ParameterValues)
+                .Include(s => s.ParameterValues.OrderBy(pv => pv.MethodParameter.Position))
                 .ThenInclude(pv => pv.Data!)
                 .ThenInclude(d => d.RowValues)
                 .Load();
