@@ -79,13 +79,14 @@ public abstract class CustomDbContextBase : DbContext
     {
         foreach (Type type in types)
         {
-            _lastIndexValues.TryAdd(type, 0);
+            _lastIndexValues.TryAdd(type, int.MinValue);
         }
     }
 
     /// <summary>
-    /// Gives a new entity of type <typeparamref name="T"/> an id no other new entity of that type has
-    /// in this context: -1, then -2, and so on.
+    /// Gives a new entity of type <typeparamref name="T"/> a negative id that no other new entity of
+    /// that type has in this context. The ids count up from <see cref="int.MinValue"/>, because new
+    /// entities are saved in the order of their ids, and so in the order they were made.
     /// </summary>
     /// <exception cref="InvalidOperationException">The type is not registered.</exception>
     protected int GetIndexValue<T>()
@@ -95,7 +96,7 @@ public abstract class CustomDbContextBase : DbContext
             throw new InvalidOperationException($"Type '{typeof(T).Name}' is not registered for new entity ids.");
         }
 
-        _lastIndexValues[typeof(T)] = --lastIndex;
+        _lastIndexValues[typeof(T)] = ++lastIndex;
         return lastIndex;
     }
 
