@@ -46,7 +46,7 @@ public class DataTableTests
     }
 
     [Fact]
-    public void LoadTable_ByIdRefAndAsync_BringsColumnsInOrderWithTheirCells()
+    public async Task LoadTable_ByIdRefAndAsync_BringsColumnsInOrderWithTheirCells()
     {
         int id = SaveTable(Unique("Load"));
 
@@ -61,9 +61,9 @@ public class DataTableTests
         Assert.Equal(4, byRef.Data.Count);
 
         using var third = new TEDatabaseService();
-        DataTable async = third.DataTables.Find(id);
-        third.LoadTableAsync(async).Wait();
-        Assert.Equal(["Low", "High"], async.KeyColumn.DataValues.Select(d => d.Value));
+        DataTable loaded = third.DataTables.Find(id);
+        await third.LoadTableAsync(loaded);
+        Assert.Equal(["Low", "High"], loaded.KeyColumn.DataValues.Select(d => d.Value));
         Assert.Throws<InvalidOperationException>(() => third.LoadTable(-99));
     }
 
@@ -309,7 +309,7 @@ public class DataTableTests
     }
 
     [Fact]
-    public void HasKey_LooksUpStoredKeysOfTheFirstColumn()
+    public async Task HasKey_LooksUpStoredKeysOfTheFirstColumn()
     {
         int id = SaveTable(Unique("Has key"));
         using var db = new TEDatabaseService();
@@ -318,7 +318,7 @@ public class DataTableTests
 
         Assert.True(table.HasKey(db, "High"));
         Assert.False(table.HasKey(db, "high"));
-        Assert.True(table.HasKeyAsync(db, "Low").Result);
+        Assert.True(await table.HasKeyAsync(db, "Low"));
         Assert.False(new DataTable("Empty").HasKey(db, "Low"));
     }
 
