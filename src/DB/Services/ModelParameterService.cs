@@ -63,7 +63,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             // being told; the exception is discarded and the caller sees success.
             try
             {
-                // Handlers are awaited one at a time, in the order they were added.
+                // Handlers are told one at a time, in the order they were added.
                 foreach (var handler in ModelParameterManagers)
                 {
                     handler.OnScriptAdded(script);
