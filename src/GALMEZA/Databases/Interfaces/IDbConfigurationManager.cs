@@ -8,7 +8,7 @@ public interface IDbConfigurationManager
     /// <summary>Navigation properties load when first read (with <see cref="ProxyCreationEnabled"/>).</summary>
     bool LazyLoadingEnabled { get; set; }
 
-    /// <summary>Entities read from the database are proxies that can load their navigations.</summary>
+    /// <summary>The proxies of entities read from the database may load navigations (with <see cref="LazyLoadingEnabled"/>).</summary>
     bool ProxyCreationEnabled { get; set; }
 
     /// <summary>Changes to tracked entities are found without an explicit call.</summary>
