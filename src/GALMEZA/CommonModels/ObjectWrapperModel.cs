@@ -14,6 +14,4 @@ public class ObjectWrapperModel
         Name = name;
         Context = context;
     }
-
-    public override string ToString() => Name;
 }
