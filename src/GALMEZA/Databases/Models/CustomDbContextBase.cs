@@ -41,14 +41,15 @@ public abstract class CustomDbContextBase : DbContext
     /// <exception cref="InvalidOperationException">The setting is missing.</exception>
     public static string GetConnectionString(string name)
     {
-        IConfiguration settings = new ConfigurationBuilder()
-            .SetBasePath(AppContext.BaseDirectory)
-            .AddJsonFile(SettingsFileName, optional: true)
-            .Build();
-
-        return settings.GetConnectionString(name)
+        return Settings.Value.GetConnectionString(name)
             ?? throw new InvalidOperationException($"The connection setting '{name}' is missing from {SettingsFileName}.");
     }
+
+    // Read once: every context built without options asks for its connection string.
+    private static readonly Lazy<IConfiguration> Settings = new(() => new ConfigurationBuilder()
+        .SetBasePath(AppContext.BaseDirectory)
+        .AddJsonFile(SettingsFileName, optional: true)
+        .Build());
 
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
