@@ -120,8 +120,8 @@ namespace GALMEZA.TestExecutive.DB
         /// <param name="basedOn">The Column being duplicated</param>
         public Column(Column basedOn)
         {
-            // Shallow copy sharing the DataTable and Data instances with the source; Id is left
-            // at 0.
+            // Shallow copy sharing the DataTable and Data instances with the source; Id is kept.
+            Id = basedOn.Id;
             Name = basedOn.Name;
             DataType = basedOn.DataType;
             DataTableId = basedOn.DataTableId;
