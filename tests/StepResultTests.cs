@@ -47,6 +47,31 @@ public class StepResultTests
         Assert.Null(DbModels.RetryableStepResult.CreatePassedAttempt(NewStep(), timer).IsTimeoutReachedOnFail);
     }
 
+    private class CopiedRetryableResult(DbModels.RetryableStepResult basedOn) : DbModels.RetryableStepResult(basedOn);
+
+    [Fact]
+    public void ResultsCopiedWithAPendingOverride_UndoToTheirLastFailedTime()
+    {
+        Step step = NewStep(runUntilPassed: true, maxAttempts: 5, timeout: 2000);
+        var dbTimer = DbModels.StepResultTimer.CreateStoppedTimer();
+        dbTimer.DecreaseTotalTimeRun(-2500);
+        dbTimer.SetLastFailedAttemptTime(100);
+        var runTimer = TimerAt(2500);
+        runTimer.SetLastFailedAttemptTime(100);
+        var dbResult = DbModels.RetryableStepResult.CreatePassedAttempt(step, dbTimer);
+        var runResult = RunModels.UnorderedStepResult.CreatePassedAttempt(step, runTimer);
+        dbResult.OverrideLastAttemptResultDueToChildren(false, StepFailType.ChildrenInherited);
+        runResult.OverrideLastAttemptResultDueToChildren(false, StepFailType.ChildrenInherited);
+
+        var dbCopy = new CopiedRetryableResult(dbResult);
+        var runCopy = new RunModels.StepResult(runResult, 5);
+        dbCopy.UndoLastAttemptResultOverrideDueToChildren();
+        runCopy.UndoLastAttemptResultOverrideDueToChildren();
+
+        Assert.Equal((100.0, false), (dbCopy.TimeSinceLastFailedAttemptInMillis, dbCopy.IsTimeoutReachedOnFail));
+        Assert.Equal((100.0, false), (runCopy.TimeSinceLastFailedAttemptInMillis, runCopy.IsTimeoutReachedOnFail));
+    }
+
     [Fact]
     public void RetryableStepResult_PassWithFailTypeOrFailWithoutOne_IsRefused()
     {

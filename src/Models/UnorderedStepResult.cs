@@ -200,13 +200,13 @@ namespace GALMEZA.TestExecutive.Models
             Attempts = basedOn.Attempts;
             FailedAttempts = basedOn.FailedAttempts;
             _executionTimer = basedOn._executionTimer;
-            _lastTimeSinceLastFailedAttemptInMillis = basedOn._lastTimeSinceLastFailedAttemptInMillis;
 
             // Reinitializing resets the override snapshots, so they are copied back from basedOn
             // just after this call.
             InitializeAttemptProperties(basedOn.StartTime, basedOn.Passed, basedOn.FailType, basedOn.Details);
             // Must come after InitializeAttemptProperties, which overwrote these fields with
             // basedOn's current, possibly overridden, result.
+            _lastTimeSinceLastFailedAttemptInMillis = basedOn._lastTimeSinceLastFailedAttemptInMillis;
             _lastAttemptOriginalPassed = basedOn._lastAttemptOriginalPassed;
             _lastAttemptOriginalFailType = basedOn._lastAttemptOriginalFailType;
             _isCurrentAttemptResultsOverriden = basedOn._isCurrentAttemptResultsOverriden;

@@ -317,11 +317,11 @@ namespace GALMEZA.TestExecutive.DB.Models
       Attempts = basedOn.Attempts;
       FailedAttempts = basedOn.FailedAttempts;
       _executionTimer = basedOn._executionTimer;
-      _lastTimeSinceLastFailedAttemptInMillis = basedOn._lastTimeSinceLastFailedAttemptInMillis;
 
-      // Initialization resets the override snapshot and flag, so they are copied back from the
+      // Initialization resets the override snapshots and flag, so they are copied back from the
       // source afterwards to keep a pending override undoable.
       InitializeAttemptProperties(basedOn.StartTime, basedOn.Passed, basedOn.FailType, basedOn.Details);
+      _lastTimeSinceLastFailedAttemptInMillis = basedOn._lastTimeSinceLastFailedAttemptInMillis;
       _lastAttemptOriginalPassed = basedOn._lastAttemptOriginalPassed;
       _lastAttemptOriginalFailType = basedOn._lastAttemptOriginalFailType;
       _isCurrentAttemptResultsOverriden = basedOn._isCurrentAttemptResultsOverriden;
