@@ -150,6 +150,31 @@ public class StepTests
     }
 
     [Fact]
+    public void EraseDataRelation_BeforeSaving_LeavesTheValueUntied()
+    {
+        int scriptId;
+        using (var db = new TEDatabaseService())
+        {
+            Method method = db.CreateMethod(Unique("Erase"));
+            db.CreateMethodParameter(new ParameterBase { Name = "Limit", DataType = DataType.Signed, DefaultValue = "0" }, method);
+            DataTable table = db.CreateDataTable(Unique("Erase"));
+            Script script = db.CreateScript(Unique("Erase"), false);
+            Step step = db.CreateStep("Step", script, parent: script.GetRootStep(), method: method);
+            step.CreateParameterValues();
+            step.ParameterValues[0].SetDataRelation(db.CreateNewRowData(table, "Low", []).GetKey());
+            step.ParameterValues[0].EraseDataRelation();
+            db.SaveChanges();
+            scriptId = script.Id;
+        }
+        using var reloaded = new TEDatabaseService();
+        Script run = reloaded.LoadScript(scriptId, ScriptLoadType.Run);
+
+        var parameter = Assert.Single(run.GetRootStep().Children[0].GenerateStepParameters());
+
+        Assert.Equal(("0", false), (parameter.Value, parameter.HasDataSource));
+    }
+
+    [Fact]
     public void GenerateStepParameters_OnARunnableScript_GivesVisibleValuesInOrderAndTheTiedRowsCells()
     {
         Scenario scenario = Scenario.Save();

@@ -149,12 +149,11 @@ namespace GALMEZA.TestExecutive.DB
 
         public void EraseDataRelation()
         {
-            // Returns at once when no data is linked. Data itself stays set; only DataId is
-            // cleared and Value goes back to the parameter default, or to null when there is no
-            // parameter.
+            // Returns at once when no data is linked. Clearing Data clears DataId too, and Value
+            // goes back to the parameter default, or to null when there is no parameter.
             if (this.Data == null)
                 return;
-            this.DataId = null;
+            this.Data = null;
             this.Value = MethodParameter?.DefaultValue;
         }
         public override string ToString()
