@@ -203,7 +203,9 @@ public class DataTableTests
         Column text = db.CreateColumn("Text", DataType.String, table);
         db.CreateNewRowData(table, "A", [new Cell("Number", "12"), new Cell("Text", "abc")]);
         db.CreateNewRowData(table, "B", [new Cell("Number", "x"), new Cell("Text", "def")]);
-        List<Column> edited = [new Column(number) { DataType = DataType.Signed }, new Column(text) { Name = "Renamed", DataType = DataType.Bool }];
+        List<Column> edited = [(Column)number.Clone(), (Column)text.Clone()];
+        edited[0].DataType = DataType.Signed;
+        (edited[1].Name, edited[1].DataType) = ("Renamed", DataType.Bool);
 
         Assert.Equal(edited, DataTable.GetModifiedColumns(table.Columns, [.. edited, new Column(table.KeyColumn) { Name = "K" }]));
         table.UpdateColumns([edited[0]], attemptDataConversion: true);
@@ -214,22 +216,6 @@ public class DataTableTests
         Assert.Equal(["False", "False"], text.DataValues.Select(d => d.Value));
         Assert.Empty(DataTable.GetModifiedColumns(table.Columns, [new Column(number)]));
         Assert.Throws<ArgumentNullException>(() => table.UpdateColumns(null, true));
-    }
-
-    [Fact]
-    public void ClonedColumns_EditedCopiesAreFoundAndApplied()
-    {
-        using var db = new TEDatabaseService();
-        DataTable table = db.CreateDataTable(Unique("Clone"));
-        db.CreateColumn("Number", DataType.String, table);
-        db.CreateColumn("Text", DataType.String, table);
-        List<Column> clones = table.Columns.Where(c => !c.IsKey).Select(c => (Column)c.Clone()).ToList();
-        clones[0].DataType = DataType.Signed;
-        clones[1].Name = "Renamed";
-
-        Assert.Equal(clones, DataTable.GetModifiedColumns(table.Columns, clones));
-        table.UpdateColumns(clones, attemptDataConversion: true);
-        Assert.Equal([("Number", DataType.Signed), ("Renamed", DataType.String)], table.Columns.Where(c => !c.IsKey).Select(c => (c.Name, c.DataType)));
     }
 
     [Fact]
