@@ -305,6 +305,7 @@ public class DataTableTests
         db.SaveChanges();
 
         Assert.Equal((key.Id, "1.5"), (cell.KeyId, cell.Value));
+        Assert.Equal(("K", "1.5"), (cell.KeyValue, ((Data)cell.Clone()).KeyValue));
         Assert.Equal(1.5, cell.ToObject());
         Assert.Equal(2, db.DataValues.Count(d => d.DataTableId == table.Id));
     }

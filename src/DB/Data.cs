@@ -86,7 +86,7 @@ namespace GALMEZA.TestExecutive.DB
         /// If there is no reference, returns its own <see cref="Data.Value"/>.
         /// This property is useful to iterate over a Data Row and retrieve its Key Value instead of null to print and find row data values.
         /// </summary>
-        public string KeyValue => KeyId.HasValue ? Key.Value : Value;
+        public string KeyValue => KeyId.HasValue && Key != null ? Key.Value : Value;
 
         /// <summary>
         /// True exactly when KeyId is null, matching the row-key rule above.
