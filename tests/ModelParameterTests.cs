@@ -114,7 +114,7 @@ public class ModelParameterTests
     }
 
     [Fact]
-    public async Task ModelParameterService_MakesTheMissingTableAndTellsEachHandlerOnce()
+    public async Task ModelParameterService_MakesTheMissingTableAndTellsEachHandlerOnceEvenWhenOneFails()
     {
         using (var db = new TEDatabaseService())
         {
@@ -145,6 +145,14 @@ public class ModelParameterTests
 
         Assert.Equal(34, refreshes);
         Assert.Same(manager, Assert.Single(service.ModelParameterManagers));
+
+        service.RemoveHandler(manager);
+        service.AddHandler(new ModelParameterManager(null, null, null, () => throw new InvalidOperationException("Refresh failed")));
+        service.AddHandler(manager);
+        await Assert.ThrowsAsync<AggregateException>(() => service.AddScript(script));
+        await Assert.ThrowsAsync<AggregateException>(() => service.Rename(script, "Old name"));
+        await Assert.ThrowsAsync<AggregateException>(() => service.Delete([script]));
+        Assert.Equal(37, refreshes);
         await Assert.ThrowsAsync<ArgumentNullException>(() => service.AddScript(null));
         await Assert.ThrowsAsync<ArgumentException>(() => service.Rename(script, ""));
     }

@@ -59,19 +59,23 @@ namespace GALMEZA.TestExecutive.DB.Services
         {
             if (script == null)
                 throw new ArgumentNullException(nameof(script));
-            // One try wraps the whole loop, so the first handler that throws stops the rest from
-            // being told; the exception is discarded and the caller sees success.
-            try
+            // Each handler is told even when an earlier one throws; their errors reach the caller
+            // together afterwards.
+            var errors = new List<Exception>();
+            // Handlers are told one at a time, in the order they were added.
+            foreach (var handler in ModelParameterManagers)
             {
-                // Handlers are told one at a time, in the order they were added.
-                foreach (var handler in ModelParameterManagers)
+                try
                 {
                     handler.OnScriptAdded(script);
                 }
+                catch (Exception e)
+                {
+                    errors.Add(e);
+                }
             }
-            catch (Exception)
-            {
-            }
+            if (errors.Count > 0)
+                throw new AggregateException(errors);
         }
 
         public async Task Rename(Script script, string oldName)
@@ -81,16 +85,20 @@ namespace GALMEZA.TestExecutive.DB.Services
             if (string.IsNullOrEmpty(oldName))
                 throw new ArgumentException($"'{nameof(oldName)}' cannot be null or empty.", nameof(oldName));
 
-            try
+            var errors = new List<Exception>();
+            foreach (var handler in ModelParameterManagers)
             {
-                foreach (var handler in ModelParameterManagers)
+                try
                 {
                     handler.OnScriptRenamed(script, oldName);
                 }
+                catch (Exception e)
+                {
+                    errors.Add(e);
+                }
             }
-            catch (Exception)
-            {
-            }
+            if (errors.Count > 0)
+                throw new AggregateException(errors);
         }
 
 
@@ -100,16 +108,20 @@ namespace GALMEZA.TestExecutive.DB.Services
         /// </summary>
         public async Task Delete(IEnumerable<Script> scripts)
         {
-            try
+            var errors = new List<Exception>();
+            foreach (var handler in ModelParameterManagers)
             {
-                foreach (var handler in ModelParameterManagers)
+                try
                 {
                     handler.OnScriptsDeleted(scripts);
                 }
+                catch (Exception e)
+                {
+                    errors.Add(e);
+                }
             }
-            catch (Exception)
-            {
-            }
+            if (errors.Count > 0)
+                throw new AggregateException(errors);
         }
     }
 }
