@@ -79,7 +79,7 @@ public class StepResultTests
         var result = DbModels.RetryableStepResult.CreatePassedAttempt(NewStep(), timer);
 
         Assert.Throws<InvalidOperationException>(() => DbModels.RetryableStepResult.CreateAttempt(NewStep(), true, timer, StepFailType.MethodExecution));
-        Assert.Throws<InvalidOperationException>(() => DbModels.RetryableStepResult.CreateFailedAttempt(NewStep(), timer));
+        Assert.Throws<InvalidOperationException>(() => DbModels.RetryableStepResult.CreateFailedAttempt(NewStep(), timer, null));
         Assert.Throws<InvalidOperationException>(() => result.OverrideLastAttemptResultDueToChildren(false));
         Assert.Throws<ArgumentNullException>(() => DbModels.RetryableStepResult.CreatePassedAttempt(null, timer));
         Assert.Throws<ArgumentNullException>(() => result.UpdateResultWithNewAttempt(null));

@@ -234,7 +234,7 @@ namespace GALMEZA.TestExecutive.Models
         /// <param name="startTime">The time this step has begun execution.</param>
         /// <param name="parameters">The parameters used to set the value of the parameters of the method that can be overriden by the parameters set via config</param>
         /// <exception cref="ArgumentNullException"><paramref name="step"/> or <paramref name="timer"/> are null.</exception>
-        public static UnorderedStepResult CreateFailedAttempt(Step step, StepResultTimer timer, StepFailType? failType = null, string details = null, DateTime? startTime = default, ICollection<StepParameter> parameters = null)
+        public static UnorderedStepResult CreateFailedAttempt(Step step, StepResultTimer timer, StepFailType? failType, string details = null, DateTime? startTime = default, ICollection<StepParameter> parameters = null)
             => CreateAttempt(step, false, timer, failType, details, startTime, parameters);
 
         /// <summary>

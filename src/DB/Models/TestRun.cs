@@ -328,7 +328,7 @@ namespace GALMEZA.TestExecutive.DB.Models
     }
 
     public static RetryableStepResult CreatePassedAttempt(Step step, StepResultTimer timer, string details = null, DateTime? startTime = null, ICollection<StepParameter> parameters = null) => CreateAttempt(step, true, timer, null, details, startTime, parameters);
-    public static RetryableStepResult CreateFailedAttempt(Step step, StepResultTimer timer, StepFailType? failType = null, string details = null, DateTime? startTime = null, ICollection<StepParameter> parameters = null) => CreateAttempt(step, false, timer, failType, details, startTime, parameters);
+    public static RetryableStepResult CreateFailedAttempt(Step step, StepResultTimer timer, StepFailType? failType, string details = null, DateTime? startTime = null, ICollection<StepParameter> parameters = null) => CreateAttempt(step, false, timer, failType, details, startTime, parameters);
     public static RetryableStepResult CreateAttempt(Step step, bool result, StepResultTimer timer, StepFailType? failType = null, string details = null, DateTime? startTime = null, ICollection<StepParameter> parameters = null)
     {
       // With no start time given, local time at creation is used.
