@@ -46,10 +46,9 @@ namespace GALMEZA.TestExecutive.DB.Services
 
         private void CreateModelParameterWhenMissing()
         {
-            // The model-parameter table is created only when no data table exists at all; a
-            // database that already holds other tables but no model-parameter table is left
-            // without one here.
-            if (!DataTables.Any())
+            // The model-parameter table is created whenever the database holds none, even beside
+            // other data tables.
+            if (!DataTables.Any(d => d.IsModelParameter))
             {
                 CreateModelParameterTable();
                 SaveChanges();
@@ -1253,10 +1252,10 @@ namespace GALMEZA.TestExecutive.DB.Services
 
                 if (step.Children.Any())
                 {
-                    // The recursive call passes neither loadPVentities nor initialPos, so nested
-                    // copies always load related entities (default true) and are appended after
+                    // The recursive call passes loadPVentities on but not initialPos, so nested
+                    // copies load related entities as their root does and are appended after
                     // existing children.
-                    RecursiveStepCopy(owner, copy, step.Children, betweenContexts: betweenContexts);
+                    RecursiveStepCopy(owner, copy, step.Children, betweenContexts: betweenContexts, loadPVentities: loadPVentities);
                 }
             }
 
