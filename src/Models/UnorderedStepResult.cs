@@ -17,7 +17,7 @@ namespace GALMEZA.TestExecutive.Models
     public class UnorderedStepResult : IUnorderedTEStepResult
     {
         /// <summary>
-        /// Three decimals, but no member shown in this class reads this constant.
+        /// Three decimals, so the reports show the run time in seconds to the millisecond.
         /// </summary>
         private const int _stepDurationRoundedDecimals = 3;
 
@@ -390,7 +390,7 @@ namespace GALMEZA.TestExecutive.Models
             stringBuilder.Append(" (");
             // Milliseconds are shown as seconds to three decimals, for example 1234.5678 ms
             // appears as 1.235.
-            stringBuilder.Append(Math.Round(TotalTimeRunInMillis / 1000, 3)); // Round to ms precision
+            stringBuilder.Append(Math.Round(TotalTimeRunInMillis / 1000, _stepDurationRoundedDecimals)); // Round to ms precision
             stringBuilder.Append(" s)");
 
             if (!string.IsNullOrEmpty(Details))
@@ -414,7 +414,7 @@ namespace GALMEZA.TestExecutive.Models
             stringBuilder.Append(" - ");
             stringBuilder.Append(Passed ? "Passed" : "Failed");
             stringBuilder.Append(" (");
-            stringBuilder.Append(Math.Round(TotalTimeRunInMillis / 1000, 3)); // Round to ms precision
+            stringBuilder.Append(Math.Round(TotalTimeRunInMillis / 1000, _stepDurationRoundedDecimals)); // Round to ms precision
             stringBuilder.Append(" s)");
 
             if (!string.IsNullOrEmpty(Details))
