@@ -1869,7 +1869,7 @@ namespace GALMEZA.TestExecutive.DB.Services
         {
             try
             {
-                var appliedMigrations = ApplyPendingMigrationsBaseWithcCustomConnection(connectionString);
+                var appliedMigrations = ApplyPendingMigrationsBaseWithCustomConnection(connectionString);
                 // Exceptions are logged and swallowed, so a failed migration never reaches the
                 // caller.
                 if (appliedMigrations.Any())
@@ -1944,7 +1944,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             return pendingMigrations;
         }
 
-        private static IEnumerable<string> ApplyPendingMigrationsBaseWithcCustomConnection(string connectionString)
+        private static IEnumerable<string> ApplyPendingMigrationsBaseWithCustomConnection(string connectionString)
         {
             using TestExecDbContext context = GenerateContextWithCustomConnectionString(connectionString);
 
