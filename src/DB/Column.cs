@@ -140,9 +140,7 @@ namespace GALMEZA.TestExecutive.DB
         {
             // Exact, case-sensitive match on the whole Value; returns null when nothing matches
             // and does not split on commas.
-            Data ret = DataValues.FirstOrDefault(x => x.Value == valueToSearch);
-
-            return ret;
+            return DataValues.FirstOrDefault(x => x.Value == valueToSearch);
         }
 
         /// <summary>
@@ -201,13 +199,12 @@ namespace GALMEZA.TestExecutive.DB
         /// </summary>
         public System.Data.DataColumn ToSystemDataColumn()
         {
-            var ret = new System.Data.DataColumn
+            return new System.Data.DataColumn
             {
                 ColumnName = Name,
                 Expression = String.Empty,
                 DataType = DataType.ToSystemDataTableType()
             };
-            return ret;
         }
 
         public override string ToString()

@@ -113,9 +113,7 @@ namespace GALMEZA.TestExecutive.DB
         {
             // Exact, case-sensitive name match; the first match wins and null means no such
             // column.
-            Column ret = Columns.FirstOrDefault(x => x.Name == columnName);
-
-            return ret;
+            return Columns.FirstOrDefault(x => x.Name == columnName);
         }
 
         /// <summary>The data table column that represents keys, if there is one.</summary>

@@ -693,9 +693,7 @@ namespace GALMEZA.TestExecutive.DB
 
             // The container carries the table name, this cell's value and the full column-to-value
             // map for the row.
-            var dataContainer = new DataSourceContainer(dataValues.DataTable.Name, dataValues.Value, columnValues);
-
-            return dataContainer;
+            return new DataSourceContainer(dataValues.DataTable.Name, dataValues.Value, columnValues);
         }
 
         static string GetDataBasedValueAndLog(ParameterValue parameterValue, Data dataCellToAssign, string stepToRunName)

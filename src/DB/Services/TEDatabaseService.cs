@@ -1392,15 +1392,13 @@ namespace GALMEZA.TestExecutive.DB.Services
 
         public Script LoadScript(int id, ScriptLoadType loadType)
         {
-            Script script = loadType switch
+            return loadType switch
             {
                 ScriptLoadType.Simple => LoadSimpleScript(id),
                 ScriptLoadType.Edit => LoadEditableScript(id),
                 ScriptLoadType.Run => LoadRunnableScript(id),
                 _ => throw new NotImplementedException($"Script load type '{loadType}' is not recognized.")
             };
-
-            return script;
         }
 
         private Script LoadSimpleScript(int id)
@@ -1410,10 +1408,8 @@ namespace GALMEZA.TestExecutive.DB.Services
 
         private Script LoadEditableScript(int id)
         {
-            Script script = LoadEditableScriptBase(id) ??
+            return LoadEditableScriptBase(id) ??
                 throw new InvalidOperationException($"Cannot find a valid script with id: {id}");
-
-            return script;
         }
 
         private Script? LoadEditableScriptBase(int id)
@@ -1961,8 +1957,7 @@ namespace GALMEZA.TestExecutive.DB.Services
         {
             DbContextOptionsBuilder<TestExecDbContext> optionsBuilder = new();
             optionsBuilder.UseMySQL(CustomDbContextBase.GetConnectionString(ConnSettingNameStr));
-            TestExecDbContext context = new(optionsBuilder.Options);
-            return context;
+            return new TestExecDbContext(optionsBuilder.Options);
         }
 
         private static TestExecDbContext GenerateContextWithCustomConnectionString(string connectionString)
@@ -1974,8 +1969,7 @@ namespace GALMEZA.TestExecutive.DB.Services
 
             DbContextOptionsBuilder<TestExecDbContext> optionsBuilder = new();
             optionsBuilder.UseMySQL(connectionString);
-            TestExecDbContext context = new(optionsBuilder.Options);
-            return context;
+            return new TestExecDbContext(optionsBuilder.Options);
         }
         #endregion Data base operations
 

@@ -29,19 +29,17 @@ public static class ModelUtilities
         // Both integer kinds give the int 0, while Float gives the double 0.0. For step
         // parameters, text-like and unknown types give "-", and otherwise an empty string.
         // Hexadecimal always gives "00".
-        object defaultValue = currentDataType switch
+        return currentDataType switch
         {
-            IntegerDataType => (object)0,
-            FloatDataType => (object)0.0,
-            SmallIntegerDataType => (object)0,
+            IntegerDataType => 0,
+            FloatDataType => 0.0,
+            SmallIntegerDataType => 0,
             BooleanDataType => false,
-            StringDataType => isStepParameter ? (object)"-" : string.Empty,
+            StringDataType => isStepParameter ? "-" : string.Empty,
             DataSourceDataType => isStepParameter ? "-" : string.Empty,
             HexadecimalDataType => "00",
-            _ => isStepParameter ? (object)"-" : string.Empty,
+            _ => isStepParameter ? "-" : string.Empty,
         };
-
-        return defaultValue;
     }
 
     ///<summary>
