@@ -183,9 +183,8 @@ namespace GALMEZA.TestExecutive.DB
             this.DefaultValue = parameter.DefaultValue;
             IsUserChangeable = true;
             IsOptional = parameter.IsOptional;
-            // parameter is already known to be non-null here, so this only turns a null EnumSource
-            // into an empty string.
-            this.EnumSource = parameter?.EnumSource ?? string.Empty;
+            // A null EnumSource is stored as an empty string.
+            this.EnumSource = parameter.EnumSource ?? string.Empty;
             // Parity and DataType go through their setters, which also build the wrapper objects
             // the bindings show.
             SetParity(parameter.Parity);

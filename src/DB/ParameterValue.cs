@@ -68,7 +68,7 @@ namespace GALMEZA.TestExecutive.DB
             set { SetProperty(ref _selectedEnumValue, value);
                 // Only a byte Context writes Value, as its decimal text; a byte of 3 gives "3".
                 // Other Context types leave Value unchanged.
-                if (_selectedEnumValue?.Context != null && _selectedEnumValue.Context is byte b)
+                if (_selectedEnumValue?.Context is byte b)
                     Value = b.ToString();
             }
         }
@@ -113,9 +113,8 @@ namespace GALMEZA.TestExecutive.DB
         {
             if (basedOn == null)
                 throw new ArgumentNullException(nameof(basedOn));
-            // Data is assigned after DataId, and its setter overwrites DataId from Data.Id.
-            // Setting DataId again keeps the source's id even when Data is null.
-            this.DataId = basedOn.DataId;
+            // The Data setter overwrites DataId from Data.Id, so DataId is set afterwards to keep
+            // the source's id even when Data is null.
             this.Data = basedOn.Data;
             this.DataId = basedOn.DataId;
             this.IsUserVisible = basedOn.IsUserVisible;

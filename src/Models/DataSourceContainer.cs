@@ -31,16 +31,12 @@ namespace GALMEZA.TestExecutive.Models
         /// <param name="dataSourceDic"><inheritdoc cref="DataSourceDic" path="/summary"/></param>
         public DataSourceContainer(string dataTableName, string rowKey, Dictionary<string, string> dataSourceDic)
         {
-            // Empty names are rejected here, so the null-coalescing throws below only ever fire
-            // for a null dictionary.
             if (string.IsNullOrEmpty(dataTableName)) { throw new ArgumentException($"'{nameof(dataTableName)}' cannot be null or empty.", nameof(dataTableName)); }
 
             if (string.IsNullOrEmpty(rowKey)) { throw new ArgumentException($"'{nameof(rowKey)}' cannot be null or empty.", nameof(rowKey)); }
 
-            // Name and row key are known non-null at this point; the dictionary may still be null
-            // and throws ArgumentNullException.
-            DataTableName = dataTableName ?? throw new ArgumentNullException(nameof(dataTableName));
-            DataTableRow = rowKey ?? throw new ArgumentNullException(nameof(rowKey));
+            DataTableName = dataTableName;
+            DataTableRow = rowKey;
             DataSourceDic = dataSourceDic ?? throw new ArgumentNullException(nameof(dataSourceDic));
         }
     }

@@ -803,8 +803,7 @@ namespace GALMEZA.TestExecutive.DB.Services
         {
             return Methods
                 .AsNoTracking()
-                .Include(x => x.Parameters)
-                .AsNoTracking();
+                .Include(x => x.Parameters);
         }
 
         public void LoadMethodParameters(Method method)
@@ -1165,9 +1164,7 @@ namespace GALMEZA.TestExecutive.DB.Services
             // Only the root step is passed in, and the recursion copies every descendant beneath
             // it, so the new script gets the whole step tree.
             RecursiveStepCopy(duplicateScript, null, [toCopyLoaded.GetRootStep()], betweenContexts: false, loadPVentities: loadPVentities);
-            // The non-short-circuit & evaluates both flags; the result is the same as && because
-            // both operands are plain bools.
-            if(addToModelParameters & copyModelParametersContent)
+            if(addToModelParameters && copyModelParametersContent)
             {
                 CopyModelParametersRow(duplicateScript.Name, toCopy);
             }
@@ -1915,8 +1912,7 @@ namespace GALMEZA.TestExecutive.DB.Services
                 return 0;
             }
 
-            // context is already known to be non-null here, so the null-conditional has no effect.
-            var pendingMigrations = context?.Database.GetPendingMigrations();
+            var pendingMigrations = context.Database.GetPendingMigrations();
             if (pendingMigrations == null)
             {
                 return 0;
